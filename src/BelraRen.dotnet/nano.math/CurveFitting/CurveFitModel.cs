@@ -17,8 +17,10 @@ namespace Nano.Math.CurveFitting
             }
 
             this.Coefficients = modelCoefficients;
-            StoreModelFitForPoints(x, y);
-            Ypredicted = X.Zip(Y, Tuple.Create).Select(o => o.Item1).ToArray();
+            if (x != null)
+            {
+                StoreModelFitForPoints(x, y);
+            }
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace Nano.MathLib
 
         private static IBseCalibrationCurve CreateBseCalibrationCurve(IEnumerable<BseCalibrationMapping> calibrationReferences, int polynomialOrder)
         {
-            var data = calibrationReferences.Select(o => new Tuple<double, double> (o.CalibratedBsePercent, o.MeasuredBsePercent)).ToList();
+            var data = calibrationReferences.Select(o => new Tuple<double, double> (o.MeasuredBsePercent, o.CalibratedBsePercent)).ToList();
             var xData = data.Select(o => o.Item1).ToArray();
             var yData = data.Select(o => o.Item2).ToArray();
             return new BseCalibrationCurve(xData, yData, polynomialOrder);

@@ -21,9 +21,9 @@ namespace Nano.Math.SpectrumAlignment
 		{
 			const double Convegence = 1e-9;
 
-			double minimumErrorSoFar = double.MaxValue;
 			const int NumIterations = 100;
 			SpectrumChannelMap totalChannelMap = ComputeSpectrumEnergyAlignmentImpl(referenceElements, toBeAlignedToReference, allAtomicNumbers, channelOrderingCalculation);
+			double minimumErrorSoFar = totalChannelMap.MaximumChannelOrderingDeviation;
 			for (int i = 0; i < NumIterations; i++)
 			{
 				ISpectrum updated = totalChannelMap.ResampleSpectrum(toBeAlignedToReference);

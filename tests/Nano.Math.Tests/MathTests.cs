@@ -1,0 +1,56 @@
+using System;
+using Nano.Utils.Common.Geometry;
+using Xunit;
+
+namespace Nano.Math.Tests
+{
+    public class MathTests
+    {
+        private static PointDouble Point(double x, double y) => new PointDouble { X = x, Y = y };
+
+        [Fact]
+        public void PixelIsTransformedToStageCoordinates()
+        {
+            var pixels = new QuadDouble { TopLeft = Point(0, 0), TopRight = Point(100, 0), BottomRight = Point(100, 50), BottomLeft = Point(0, 50) };
+            var stage = new QuadDouble { TopLeft = Point(10, 20), TopRight = Point(30, 20), BottomRight = Point(30, 60), BottomLeft = Point(10, 60) };
+
+            var point = new QuadToQuadTransformHelper(pixels, stage).GetRectStageCoordinateFromPixelCoordinate(Point(25, 10));
+            Assert.Equal(15, point.X, 9);
+            Assert.Equal(28, point.Y, 9);
+        }
+
+        [Fact]
+        public void PolynomialCurveEvaluatesItsFit()
+        {
+            Assert.Equal(17, new PolynomialCurve(new double[] { 0, 1, 2, 3 }, new double[] { 1, 2, 5, 10 }, 2).Evaluate(4), 9);
+
+            Assert.Throws<ArgumentException>(() => new PolynomialCurve(new double[] { 0, 1 }, new double[] { 1 }, 1));
+            Assert.Throws<ArgumentException>(() => new PolynomialCurve(new double[] { 0 }, new double[] { 1 }, 0));
+            Assert.Throws<ArgumentException>(() => new PolynomialCurve(new double[] { 0, 1 }, new double[] { 1, 2 }, 2));
+        }
+
+        [Fact]
+        public void StatisticsCompareTwoSeries()
+        {
+            Assert.Equal(new double[] { -1, 0, 1 }, new double[] { 1, 2, 3 }.RemoveAverage());
+            Assert.Equal(-1, new double[] { 1, 2, 3 }.CorrelationCoefficient(new double[] { 6, 4, 2 }), 9);
+            Assert.Equal(0.964286, new double[] { 1, 2, 3 }.CalculateR2(new double[] { 1, 2, 4 }), 6);
+            Assert.Equal(1, new double[] { 1, 2, 3 }.ComputeAverageSumOfAbsoluteDifferences(new double[] { 2, 2, 5 }), 9);
+            Assert.Equal(1, new double[] { 1, 2, 3 }.CalculateAverageSqrtDeviation(new double[] { 2, 2, 7 }), 9);
+            Assert.Equal(0.5, MathFunctions.ComputeSpearmanRankCorrelation(new double[] { 1, 2, 3 }, new double[] { 1, 3, 2 }), 9);
+
+            var constant = new double[] { 5, 5, 5 };
+            Assert.Equal(MathFunctions.ComputeSpearmanRankCorrelation(new double[] { 1, 2, 3 }, constant), new double[] { 1, 2, 3 }.CorrelationCoefficient(constant), 9);
+        }
+
+        [Fact]
+        public void StatisticsRejectSeriesOfDifferentLengths()
+        {
+            double[] three = { 1, 2, 3 }, two = { 1, 2 };
+            Assert.Throws<ArgumentException>(() => three.CorrelationCoefficient(two));
+            Assert.Throws<ArgumentException>(() => three.ComputeAverageSumOfAbsoluteDifferences(two));
+            Assert.Throws<ArgumentException>(() => three.CalculateAverageSqrtDeviation(two));
+            Assert.Throws<ArgumentException>(() => MathFunctions.ComputeSpearmanRankCorrelation(three, two));
+        }
+    }
+}
