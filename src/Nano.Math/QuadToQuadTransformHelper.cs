@@ -44,8 +44,8 @@ namespace Nano.Math
             var outputMatrix = transformationMatrix.Multiply(inputMatrix);
             var pointInStageCoords = new PointDouble
             {
-                X = outputMatrix.At(0, 0),
-                Y = outputMatrix.At(1, 0)
+                X = outputMatrix.At(0, 0) / outputMatrix.At(2, 0),
+                Y = outputMatrix.At(1, 0) / outputMatrix.At(2, 0)
             };
 
             return pointInStageCoords;

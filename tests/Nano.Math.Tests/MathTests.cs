@@ -11,12 +11,16 @@ namespace Nano.Math.Tests
         [Fact]
         public void PixelIsTransformedToStageCoordinates()
         {
-            var pixels = new QuadDouble { TopLeft = Point(0, 0), TopRight = Point(100, 0), BottomRight = Point(100, 50), BottomLeft = Point(0, 50) };
-            var stage = new QuadDouble { TopLeft = Point(10, 20), TopRight = Point(30, 20), BottomRight = Point(30, 60), BottomLeft = Point(10, 60) };
+            var pixels = new QuadDouble { TopLeft = Point(0, 0), TopRight = Point(100, 0), BottomRight = Point(80, 50), BottomLeft = Point(20, 50) };
+            var stage = new QuadDouble { TopLeft = Point(0, 0), TopRight = Point(10, 0), BottomRight = Point(10, 5), BottomLeft = Point(0, 5) };
+            var transform = new QuadToQuadTransformHelper(pixels, stage);
 
-            var point = new QuadToQuadTransformHelper(pixels, stage).GetRectStageCoordinateFromPixelCoordinate(Point(25, 10));
-            Assert.Equal(15, point.X, 9);
-            Assert.Equal(28, point.Y, 9);
+            var corner = transform.GetRectStageCoordinateFromPixelCoordinate(Point(80, 50));
+            Assert.Equal(10, corner.X, 9);
+            Assert.Equal(5, corner.Y, 9);
+            var point = transform.GetRectStageCoordinateFromPixelCoordinate(Point(50, 25));
+            Assert.Equal(5, point.X, 9);
+            Assert.Equal(1.875, point.Y, 9);
         }
 
         [Fact]
