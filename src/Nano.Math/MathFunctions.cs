@@ -139,7 +139,7 @@ namespace Nano.Math
                 sumOfSquaredDifferences += differences[i] * differences[i];
             }
 
-            var correlation =  1 - (6 * sumOfSquaredDifferences) / (n * (n * n - 1));
+            var correlation =  1 - (6 * sumOfSquaredDifferences) / (n * ((double)n * n - 1));
             return  correlation;
         }
 
@@ -154,12 +154,14 @@ namespace Nano.Math
             for (var i = 0; i < n; i++)
             {
                 var value = array[i];
-                var rank = Array.BinarySearch(sortedArray, value) + 1;
+                var first = Array.BinarySearch(sortedArray, value);
+                while (first > 0 && sortedArray[first - 1] == value) first--;
+                double rank = first + 1;
                 var numberOfOccurrences = 0;
 
-                for (var j = i - 1; j >= 0; j--)
+                for (var j = first + 1; j < n; j++)
                 {
-                    if (array[j] != value) break;
+                    if (sortedArray[j] != value) break;
                     rank += j + 1;
                     numberOfOccurrences++;
                 }

@@ -27,6 +27,12 @@ namespace Nano.Math.Tests
             Assert.Equal(0.5, gradient, 3);
             Assert.Equal(2, offset, 3);
 
+            // A peak on a steep background: the fit returns the best parameters it measured, a peak and not a dip
+            y = X.Select(x => Gaussian.Gaussian.ValueWithPolynomial(x, 100, 3, 2, 10, 2)).ToArray();
+            Assert.True(GaussianFit.FitGaussianPolynomialToPeak(y, X, out peak, out gradient, out offset));
+            Assert.True(peak.A > 0);
+            Assert.True(X.Select((x, i) => System.Math.Abs(y[i] - Gaussian.Gaussian.ValueWithPolynomial(x, peak.A, peak.Mu, peak.Sigma, offset, gradient))).Sum() < y.Sum() / 5);
+
             Assert.Equal(2.354820, GaussianFit.GetFwHm(1), 6);
             Assert.Equal(1, GaussianFit.GetSigma(2.354820045), 6);
         }

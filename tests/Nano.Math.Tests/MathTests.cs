@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Nano.Utils.Common.Geometry;
 using Xunit;
 
@@ -42,6 +43,8 @@ namespace Nano.Math.Tests
             Assert.Equal(1, new double[] { 1, 2, 3 }.ComputeAverageSumOfAbsoluteDifferences(new double[] { 2, 2, 5 }), 9);
             Assert.Equal(1, new double[] { 1, 2, 3 }.CalculateAverageSqrtDeviation(new double[] { 2, 2, 7 }), 9);
             Assert.Equal(0.5, MathFunctions.ComputeSpearmanRankCorrelation(new double[] { 1, 2, 3 }, new double[] { 1, 3, 2 }), 9);
+            Assert.Equal(0.875, MathFunctions.ComputeSpearmanRankCorrelation(new double[] { 2, 1, 2 }, new double[] { 3, 1, 2 }), 9);
+            Assert.Equal(-1, MathFunctions.ComputeSpearmanRankCorrelation(Enumerable.Range(0, 2000).Select(i => (double)i).ToArray(), Enumerable.Range(0, 2000).Select(i => -(double)i).ToArray()), 9);
 
             var constant = new double[] { 5, 5, 5 };
             Assert.Equal(MathFunctions.ComputeSpearmanRankCorrelation(new double[] { 1, 2, 3 }, constant), new double[] { 1, 2, 3 }.CorrelationCoefficient(constant), 9);

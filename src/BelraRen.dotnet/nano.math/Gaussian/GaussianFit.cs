@@ -222,6 +222,11 @@ namespace Nano.Math.Gaussian
                 return 0; 
             }
 
+            if (betterFit)
+            {
+                bestParameters.CopyFrom(currentParameters);
+            }
+
             var mult = jacobian.Multiply(y);
             bool successfulInversion = true;
             Vector<double> delta;
@@ -256,10 +261,6 @@ namespace Nano.Math.Gaussian
                 return double.NaN; 
             }
 
-            if (betterFit)
-            {
-                bestParameters.CopyFrom(currentParameters);
-            }
             return delta.SumMagnitudes();
         }
 
