@@ -98,8 +98,7 @@ namespace Nano.Math
                 var diff = System.Math.Sqrt(System.Math.Abs(y0[i] - y1[i]));
                 sumDiff += diff;
             } // i
-            var deltaY = sumDiff / numObs;
-            return deltaY;
+            return sumDiff / numObs;
         }
 
 
@@ -139,8 +138,7 @@ namespace Nano.Math
                 sumOfSquaredDifferences += differences[i] * differences[i];
             }
 
-            var correlation =  1 - (6 * sumOfSquaredDifferences) / (n * ((double)n * n - 1));
-            return  correlation;
+            return 1 - (6 * sumOfSquaredDifferences) / (n * ((double)n * n - 1));
         }
 
         static double[] GetRanks(double[] array)

@@ -33,15 +33,13 @@ namespace Nano.Math.Gaussian
         /// <returns>True if the peak could be fit to</returns>
         public static bool FitGaussianToPeak(double[] y, double[] x, out GaussianParameters gaussianPeakParameters)
         {
-            double fwhm;
-            return FitGaussianToPeak(Vector<double>.Build.Dense(y), Vector<double>.Build.Dense(x), out gaussianPeakParameters, out fwhm);
+            return FitGaussianToPeak(Vector<double>.Build.Dense(y), Vector<double>.Build.Dense(x), out gaussianPeakParameters, out _);
         }
 
         public static bool FitGaussianPolynomialToPeak(double[] y, double[] x, out GaussianParameters gaussianPeakParameters, out double gradient, out double offset)
         {
             gradient = offset = 0; 
-            double fwhm;
-            return FitGaussianToPeak(Vector<double>.Build.Dense(y), Vector<double>.Build.Dense(x), out gaussianPeakParameters, out fwhm, ref offset, ref gradient);
+            return FitGaussianToPeak(Vector<double>.Build.Dense(y), Vector<double>.Build.Dense(x), out gaussianPeakParameters, out _, ref offset, ref gradient);
         }
 
         private static bool FitGaussianToPeak(Vector<double> y, Vector<double> x, out GaussianParameters gaussianPeakParameters, out double fwhm, ref double p0, ref double p1)
@@ -136,8 +134,7 @@ namespace Nano.Math.Gaussian
             }
 
             var predictedY = BuildGaussianPlusLine(x, gaussianPeakParameters.A, gaussianPeakParameters.Mu, gaussianPeakParameters.Sigma, p0, p1);
-            var r2         = MathFunctions.CalculateR2(y, predictedY);
-            return r2;
+            return MathFunctions.CalculateR2(y, predictedY);
         }
 
         private static double EstimateStandardDeviation(Vector<double> y, Vector<double> x, double a, double mu)

@@ -103,8 +103,6 @@ namespace Nano.Math.SpectrumAlignment
 				outputChannels[i] = (long)value;
 			}
 
-			string name = string.Empty;
-
 			return new EmsSpectrum(
 				outputChannels,
 				spectrum.ZeroPeakChannelOffset,
@@ -113,7 +111,7 @@ namespace Nano.Math.SpectrumAlignment
 				spectrum.LiveTime,
 				spectrum.RealTime,
 				0,
-				name,
+				string.Empty,
 				spectrum.MnFWHMKv,
 				spectrum.ZeroPeakEnergyOffsetKeV.GetValueOrDefault());
 		}
@@ -157,8 +155,7 @@ namespace Nano.Math.SpectrumAlignment
 				var mapping = SpectrumChannelMap.FitStraightLine(x1, y1, x2, y2);
 				for (int channel = (int)System.Math.Round(x1); channel < System.Math.Round(x2); channel++)
 				{
-					double value = mapping.Evaluate(channel);
-					newChannelOrdering[channel] = value;
+					newChannelOrdering[channel] = mapping.Evaluate(channel);
 				}
 			}
 

@@ -55,9 +55,7 @@ namespace Nano.Math.SpectrumAlignment
 
 				case GaussianFitType.GaussianPlusStraightLine:
 					{
-						double p0, p1;
-
-						if (!GaussianFit.FitGaussianPolynomialToPeak(y, x, out result, out p0, out p1))
+						if (!GaussianFit.FitGaussianPolynomialToPeak(y, x, out result, out _, out _))
 						{
 							return null;
 						}
@@ -100,9 +98,8 @@ namespace Nano.Math.SpectrumAlignment
 			}
 
 			GaussianParameters result;
-			double p0, p1;
 
-			if (!GaussianFit.FitGaussianPolynomialToPeak(y, x, out result, out p0, out p1))
+			if (!GaussianFit.FitGaussianPolynomialToPeak(y, x, out result, out _, out _))
 			{
 				return null;
 			}

@@ -20,10 +20,7 @@ namespace Nano.Math.SpectrumAlignment
 
 		public VoltageKv FitPeak(ISpectrum spectrum, VoltageKv lowRange, VoltageKv highRange)
 		{
-			double dummy;
-			VoltageKv dummy2;
-			double dummy3;
-			return this.FitPeak(spectrum, lowRange, highRange, out dummy2, out dummy, out dummy3);
+			return this.FitPeak(spectrum, lowRange, highRange, out _, out _, out _);
 		}
 
 		public VoltageKv FitPeak(ISpectrum spectrum, VoltageKv lowRange, VoltageKv highRange, out VoltageKv standardDeviation, out double gain, out double rSquaredError)
