@@ -15,8 +15,8 @@ namespace Nano.MathLib
 
         public byte GetCalibratedBse8Bit(byte measuredBse)
         {
-            var measureBse = DoublePercentage.From8Bit(measuredBse);
-            var calibratedBsePercent = Evaluate(measureBse);//give a percentage between 0 and 100
+            var measuredBsePercent = DoublePercentage.From8Bit(measuredBse);
+            var calibratedBsePercent = Evaluate(measuredBsePercent);//give a percentage between 0 and 100
             if (calibratedBsePercent < 0)
             {
                 calibratedBsePercent = 0;
@@ -30,8 +30,8 @@ namespace Nano.MathLib
 
         public UInt16 GetCalibratedBse16Bit(UInt16 measuredBse)
         {
-            var measureBse = DoublePercentage.From16Bit(measuredBse);
-            var calibratedBsePercent = Evaluate(measureBse);//give a percentage between 0 and 100
+            var measuredBsePercent = DoublePercentage.From16Bit(measuredBse);
+            var calibratedBsePercent = Evaluate(measuredBsePercent);//give a percentage between 0 and 100
             if (calibratedBsePercent < 0)
             {
                 calibratedBsePercent = 0;
@@ -60,9 +60,9 @@ namespace Nano.MathLib
             }
 
             var list = new List<BseCalibrationMapping>();
-            foreach (var hybridBseMapper in measuredValues)
+            foreach (var measuredValue in measuredValues)
             {
-                list.Add(new BseCalibrationMapping(hybridBseMapper.MeasuredBsePercent, hybridBseMapper.CalibratedBsePercent));
+                list.Add(new BseCalibrationMapping(measuredValue.MeasuredBsePercent, measuredValue.CalibratedBsePercent));
             }
             return CreateBseCalibrationCurve(list, polynomialOrder);
         }
@@ -120,10 +120,10 @@ namespace Nano.MathLib
                 return BseCalibrationValidationChecks.StandardClampedToWhite;
             }
 
-            var tempArray = entries.OrderBy(e => e.Reference.CalibratedBsePercent).ToArray();
-            for (var i = 0; i < tempArray.Length - 1; i++)
+            var orderedEntries = entries.OrderBy(e => e.Reference.CalibratedBsePercent).ToArray();
+            for (var i = 0; i < orderedEntries.Length - 1; i++)
             {
-                if (tempArray[i].MeasuredBsePercent >= tempArray[i + 1].MeasuredBsePercent)
+                if (orderedEntries[i].MeasuredBsePercent >= orderedEntries[i + 1].MeasuredBsePercent)
                 {
                     return BseCalibrationValidationChecks.MislabelledStandard;
                 }

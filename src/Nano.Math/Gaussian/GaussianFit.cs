@@ -112,8 +112,8 @@ namespace Nano.Math.Gaussian
         {
             var paramatersToFit = new GaussianParameters();
             paramatersToFit.Mu = EstimateInitialAverage(y, x);
-            var xx = x.Count > 1 ? (x[1] - x[0]) : 1.0;
-            paramatersToFit.A = y.Sum() * xx;
+            var xStep = x.Count > 1 ? (x[1] - x[0]) : 1.0;
+            paramatersToFit.A = y.Sum() * xStep;
             paramatersToFit.Sigma = EstimateStandardDeviation(y, x, paramatersToFit.A, paramatersToFit.Mu);
             
             if (!double.IsNaN(p0))

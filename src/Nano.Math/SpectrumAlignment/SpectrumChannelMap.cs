@@ -159,25 +159,25 @@ namespace Nano.Math.SpectrumAlignment
 				}
 			}
 
-			double scaleFactor = destinationPeakChannels.Last() - sourcePeakChannels.Last();
+			double lastOffsetDelta = destinationPeakChannels.Last() - sourcePeakChannels.Last();
 			for (int i = (int)System.Math.Round(sourcePeakChannels.Last()); i < numChannels; i++)
 			{
-				newChannelOrdering[i] = i + scaleFactor;
+				newChannelOrdering[i] = i + lastOffsetDelta;
 			}
 
 			return newChannelOrdering;
 		}
 
-		private double[] ComputeChannelPositions(IDictionary<AtomicNumberLine, Gaussian.GaussianParameters> o1)
+		private double[] ComputeChannelPositions(IDictionary<AtomicNumberLine, Gaussian.GaussianParameters> peakEnergy)
 		{
-			return o1.OrderBy(kvp => kvp.Value.Mu).Select(o => o.Value.Mu / this.ChannelResolutionKv + this.ZeroPeakChannelOffset).ToArray();
+			return peakEnergy.OrderBy(kvp => kvp.Value.Mu).Select(o => o.Value.Mu / this.ChannelResolutionKv + this.ZeroPeakChannelOffset).ToArray();
 		}
 
 		private IDictionary<AtomicNumberLine, Gaussian.GaussianParameters> StorePeakEnergy(
-			IDictionary<AtomicNumberLine, Gaussian.GaussianParameters> o1,
-			IDictionary<AtomicNumberLine,Gaussian.GaussianParameters> o2)
+			IDictionary<AtomicNumberLine, Gaussian.GaussianParameters> peakEnergy,
+			IDictionary<AtomicNumberLine,Gaussian.GaussianParameters> otherPeakEnergy)
 		{
-			return o1.Where(kvp => o2.ContainsKey(kvp.Key))
+			return peakEnergy.Where(kvp => otherPeakEnergy.ContainsKey(kvp.Key))
 				.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 		}
 		

@@ -80,7 +80,7 @@ namespace Nano.Math.SpectrumAlignment
 				throw new ArgumentException("The spectrum must have the Mn FWHM metadata populated");
 			}
 
-			double x1/*center energy of this element*/ = QSPeriodicTable.GetElement(atomicNumber).Energy.GetEnergies(elementLine).DefaultValue / 1000.0;
+			double centerEnergyKev = QSPeriodicTable.GetElement(atomicNumber).Energy.GetEnergies(elementLine).DefaultValue / 1000.0;
 			double spectrometerResolution = 1.1 * spectrum.MnFWHMKv.Value;
 			
 			int numPoints = (int)Math.Ceiling(spectrometerResolution / spectrum.EnergyPerChannelKeV);
@@ -89,7 +89,7 @@ namespace Nano.Math.SpectrumAlignment
 
 			for (int i = 0; i < x.Length; i++)
 			{
-				double energy = x1 - (spectrometerResolution / 2) + i * spectrum.EnergyPerChannelKeV;
+				double energy = centerEnergyKev - (spectrometerResolution / 2) + i * spectrum.EnergyPerChannelKeV;
 				int index = spectrum.GetNearestChannel(energy);
 				long channelCount = spectrum.ChannelCounts[index];
 
@@ -126,9 +126,9 @@ namespace Nano.Math.SpectrumAlignment
 
 			var result = new Dictionary<AtomicNumberLine, GaussianParameters>();
 
-			foreach (int i in allAtomicNumbers)
+			foreach (int atomicNumber in allAtomicNumbers)
 			{
-				QSElement element = QSPeriodicTable.GetElement(i);
+				QSElement element = QSPeriodicTable.GetElement(atomicNumber);
 				foreach (ElementLine lineKind in EnumExtensions.GetValues<ElementLine>())
 				{
 					if (elementLinesToFind.Contains(lineKind))
@@ -144,10 +144,10 @@ namespace Nano.Math.SpectrumAlignment
 								continue;
 							}
 
-							GaussianParameters peakParams = FindElementPeak(spectrum, i, lineKind);
+							GaussianParameters peakParams = FindElementPeak(spectrum, atomicNumber, lineKind);
 							if (peakParams != null)
 							{
-								result[new AtomicNumberLine(i, lineKind)] = peakParams;
+								result[new AtomicNumberLine(atomicNumber, lineKind)] = peakParams;
 							}
 						}
 					}
